@@ -17,6 +17,7 @@ namespace SolviNia.Stubs
         public TextWriter Log = Console.Out;
 
         private const string BlankBlock = "00000000000000000000000000000000";
+        private const int BlocksPerSegment = 3;
 
         private bool open, writerLocked;
         private stdole.IFontDisp font;
@@ -33,7 +34,7 @@ namespace SolviNia.Stubs
             password = null;
             authorisations = new List<string>();
             segments = Enum.GetValues(typeof(SegmentID)).Cast<int>()
-                .ToDictionary(id => id, id => new[] { BlankBlock, BlankBlock, BlankBlock });
+                .ToDictionary(id => id, id => Enumerable.Repeat(BlankBlock, BlocksPerSegment).ToArray());
             Events?.OnCIR();
         }
 
@@ -51,7 +52,7 @@ namespace SolviNia.Stubs
         private int Check(int segId, int block, bool write)
         {
             if (!open) return 1;
-            if (!segments.ContainsKey(segId) || block < 0 || block > 2) return 2;
+            if (!segments.ContainsKey(segId) || block < 0 || block >= BlocksPerSegment) return 2;
             return write && (password != null || writerLocked) ? 3 : 0;
         }
 
@@ -67,7 +68,7 @@ namespace SolviNia.Stubs
         public int ReadSegement(int SegID, out string Data)
         {
             Data = "";
-            for (int block = 0; block < 3; block++)
+            for (int block = 0; block < BlocksPerSegment; block++)
             {
                 int status = ReadSegmentBlock(SegID, block, out string part);
                 if (status != 0) return status;
@@ -79,8 +80,8 @@ namespace SolviNia.Stubs
         public int WriteSegment(int SegID, string Data)
         {
             int status = 0;
-            string padded = Data.PadRight(3 * BlankBlock.Length, '0');
-            for (int block = 0; block < 3 && status == 0; block++)
+            string padded = Data.PadRight(BlocksPerSegment * BlankBlock.Length, '0');
+            for (int block = 0; block < BlocksPerSegment && status == 0; block++)
                 status = WriteSegmentBlock(SegID, block, padded.Substring(block * BlankBlock.Length, BlankBlock.Length));
             return status;
         }
